@@ -108,7 +108,7 @@ public sealed class AcquireCoordinatesCommand : IExternalCommand
     /// <summary>Sets the internal origin's shared coordinates (metres) and the coordinate system, as ticked.</summary>
     public static bool ApplyCoordinate(Document document, XYZ? coordinate, string? system, string? source, bool applyXY, bool applyZ, bool applySystem)
     {
-        if (coordinate is null || !(applyXY || applyZ || applySystem))
+        if (coordinate is null || !(applyXY || applyZ || (applySystem && !string.IsNullOrWhiteSpace(system))))
         {
             return false;
         }

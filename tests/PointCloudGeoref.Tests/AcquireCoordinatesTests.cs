@@ -83,12 +83,14 @@ public class AcquireCoordinatesTests
     }
 
     [Fact]
-    public void Apply_NothingTicked_ReturnsFalseAndLeavesTheModel()
+    public void Apply_NothingToApply_ReturnsFalseAndLeavesTheModel()
     {
         var model = new TestModel();
 
         Assert.False(AcquireCoordinatesCommand.ApplyCoordinate(
             model.Document, new XYZ(1000, 2000, 99), "EPSG:2154", "test", applyXY: false, applyZ: false, applySystem: false));
+        Assert.False(AcquireCoordinatesCommand.ApplyCoordinate(
+            model.Document, new XYZ(1000, 2000, 99), string.Empty, "test", applyXY: false, applyZ: false, applySystem: true));
 
         CurrentCoordinateData current = AcquireCoordinatesCommand.GetCurrentCoordinateData(model.Document);
         Assert.Equal(0, current.Coordinate.GetLength());
