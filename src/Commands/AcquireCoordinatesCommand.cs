@@ -19,12 +19,11 @@ public sealed class AcquireCoordinatesCommand : IExternalCommand
         Document? document = null;
         try
         {
-            Document? revitDocument = commandData?.Application?.ActiveUIDocument?.Document;
-            if (revitDocument is null)
+            document = commandData?.Application?.ActiveUIDocument?.Document;
+            if (document is null)
             {
                 throw new InvalidOperationException("No active Revit document is available for Acquire Coordinates.");
             }
-            document = revitDocument;
 
             var handler = new RevitEventHandler();
             var externalEvent = ExternalEvent.Create(handler);

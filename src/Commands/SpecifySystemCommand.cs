@@ -15,12 +15,11 @@ public sealed class SpecifySystemCommand : IExternalCommand
         Document? document = null;
         try
         {
-            Document? revitDocument = commandData?.Application?.ActiveUIDocument?.Document;
-            if (revitDocument is null)
+            document = commandData?.Application?.ActiveUIDocument?.Document;
+            if (document is null)
             {
                 throw new InvalidOperationException("No active Revit document is available for Specify System.");
             }
-            document = revitDocument;
 
             var handler = new RevitEventHandler();
             var externalEvent = ExternalEvent.Create(handler);

@@ -331,18 +331,18 @@ namespace PointCloudGeoref.UI
 
             RefreshCurrentCoordinates();
 
-            // Apply Theme immediately and add rotation
-            UiStyle.RegisterThemeRotation(this, commandData.Application, accessibleInDark => {
+            // Apply the theme now and follow its changes
+            UiStyle.FollowRevitTheme(this, commandData.Application, isDark => {
                 // Update theme-specific colors for panels
                 if (currentPanel != null)
                 {
-                    currentPanel.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(accessibleInDark ? "#163451" : "#FFFFFF"));
-                    currentPanel.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(accessibleInDark ? "#1D4063" : "#E3E7EB"));
+                    currentPanel.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(isDark ? "#163451" : "#FFFFFF"));
+                    currentPanel.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(isDark ? "#1D4063" : "#E3E7EB"));
                 }
                 if (acquiredPanel != null)
                 {
-                    acquiredPanel.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(accessibleInDark ? "#091725" : "#EAF2FA"));
-                    acquiredPanel.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(accessibleInDark ? "#1D4063" : "#E3E7EB"));
+                    acquiredPanel.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(isDark ? "#091725" : "#EAF2FA"));
+                    acquiredPanel.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(isDark ? "#1D4063" : "#E3E7EB"));
                 }
             });
         }

@@ -97,7 +97,7 @@ namespace PointCloudGeoref.UI
 
             LoadCatalog();
             RefreshCurrentSystem();
-            UiStyle.RegisterThemeRotation(this, application, _ => { });
+            UiStyle.FollowRevitTheme(this, application, _ => { });
         }
 
         private static TextBlock Heading(string text, Brush foreground)

@@ -96,7 +96,7 @@ namespace PointCloudGeoref.UI
         /// Follows Revit's theme: now, and on each ThemeChanged until the window closes. The brushes
         /// that Apply put in are recoloured in place, since the windows read them once when built.
         /// </summary>
-        public static void RegisterThemeRotation(Window window, UIApplication application, Action<bool> onThemeChanged)
+        public static void FollowRevitTheme(Window window, UIApplication application, Action<bool> onThemeChanged)
         {
             void ApplyTheme()
             {
